@@ -57,7 +57,7 @@ class iCanadaGeoCode
 
             for (int i = 0, imax = datafileNames.Length; i < imax; i++) {
 
-                if (!File.Exists(dirPath + "\\" + datafileNames[i])) {
+                if (!File.Exists(dirPath + Path.DirectorySeparatorChar + datafileNames[i])) {
                     valid = false;
                     active = false;
                     break;
@@ -398,7 +398,7 @@ class iCanadaGeoCode
 
         try {
 
-            return JObject.Parse(deCompressFile(new FileInfo(geocode_data_dir.FullName + "\\" + what_file.Replace("_", "."))));
+            return JObject.Parse(deCompressFile(new FileInfo(geocode_data_dir.FullName + Path.DirectorySeparatorChar + what_file.Replace("_", "."))));
 
 
         } catch (Exception ex) {

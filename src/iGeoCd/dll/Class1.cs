@@ -306,7 +306,7 @@ public class iGeoCode
 
         var assemblyFile = new FileInfo(filePath);
         string basePath = assemblyFile.Directory.FullName;
-        basePath = basePath + @"\Canada";
+        basePath = basePath + Path.DirectorySeparatorChar + "Canada";
 
         icanadaGeoCode = new iCanadaGeoCode(basePath);
         icanadaGeoCode.isActive();
@@ -425,7 +425,7 @@ public class iGeoCode
                     break;
                 }
 
-                ZLoc = (UInt16)(ZLoc + BitConverter.ToUInt16(this.LowPlus4, i * 3 + 1));
+                oldZLoc = ZLoc = (UInt16)(ZLoc + BitConverter.ToUInt16(this.LowPlus4, i * 3 + 1));
 
                 if (this.LowPlus4[i * 3] > lp4[0])
                 {
@@ -547,7 +547,7 @@ public class iGeoCode
                     break;
                 }
 
-                ZLoc = (UInt16)(ZLoc + BitConverter.ToUInt16(this.LowPlus4, i * 3 + 1));
+                oldZLoc = ZLoc = (UInt16)(ZLoc + BitConverter.ToUInt16(this.LowPlus4, i * 3 + 1));
 
                 if (this.LowPlus4[i * 3] > lp4[0])
                 {
