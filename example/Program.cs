@@ -3,6 +3,16 @@ using System.Text.RegularExpressions;
 
 class Program
 {
+    static void printRecords(iGeoCode geoCode, int handle, int count)
+    {
+        String text = "";
+        for (int recnum = 1; recnum <= count; recnum++)
+        {
+            geoCode.AZAGC_RECORD(handle, recnum, ref text);
+            Console.WriteLine("  AZAGC_RECORD({0}): {1}", recnum, text);
+        }
+    }
+
     static int Main(string[] args)
     {
         if (args.Length < 2)
@@ -46,19 +56,11 @@ class Program
 
             int count = geoCode.AZAGC_INQUIRY(handle, args[i]);
             Console.WriteLine("AZAGC_INQUIRY({0}): {1}", args[i], count);
-            for (int recnum = 1; recnum <= count; recnum++)
-            {
-                geoCode.AZAGC_RECORD(handle, recnum, ref text);
-                Console.WriteLine("  AZAGC_RECORD({0}): {1}", recnum, text);
-            }
+            printRecords(geoCode, handle, count);
 
             count = geoCode.AZAGC_MIDPOINT(handle, args[i]);
             Console.WriteLine("AZAGC_MIDPOINT({0}): {1}", args[i], count);
-            for (int recnum = 1; recnum <= count; recnum++)
-            {
-                geoCode.AZAGC_RECORD(handle, recnum, ref text);
-                Console.WriteLine("  AZAGC_RECORD({0}): {1}", recnum, text);
-            }
+            printRecords(geoCode, handle, count);
         }
 
         if (args.Length > 2)

@@ -5,6 +5,7 @@ using Xunit;
 public class LookUpTests
 {
     static readonly string dataFolder = Path.Combine(AppContext.BaseDirectory, "data");
+    static readonly string dataPath = Path.Combine(dataFolder, "zip4");
     static readonly string spaces = new string(' ', 32);
 
     static string copyData(params string[] files)
@@ -28,7 +29,7 @@ public class LookUpTests
     [Fact]
     public void OpenNeedsDatAndIdx()
     {
-        open(Path.Combine(dataFolder, "zip4")).Close();
+        open(dataPath).Close();
         Assert.False(new iGeoCode().Open(copyData("zip4.idx")));
         Assert.False(new iGeoCode().Open(copyData("zip4.dat")));
     }
@@ -36,7 +37,7 @@ public class LookUpTests
     [Fact]
     public void UsZip4LookUp()
     {
-        iGeoCode geoCode = open(Path.Combine(dataFolder, "zip4"));
+        iGeoCode geoCode = open(dataPath);
         String record = "";
 
         Assert.True(geoCode.DataLookUp("005011234", ref record));
@@ -53,7 +54,7 @@ public class LookUpTests
     [Fact]
     public void UsZip4BlockRules()
     {
-        iGeoCode geoCode = open(Path.Combine(dataFolder, "zip4"));
+        iGeoCode geoCode = open(dataPath);
 
         Assert.Equal("4081690 073042203610315870220039", geoCode.DataLookUp_AX("005449999"));
         Assert.Equal("4081410 07304580361031586071003 ", geoCode.DataLookUp_AX("005440001"));
@@ -68,7 +69,7 @@ public class LookUpTests
     [Fact]
     public void CanadianLookUp()
     {
-        iGeoCode geoCode = open(Path.Combine(dataFolder, "zip4"));
+        iGeoCode geoCode = open(dataPath);
         String record = "";
 
         Assert.Equal("4364290 079392803535200005M5V3L9", geoCode.DataLookUp_AX("M5V 3L9"));
