@@ -160,10 +160,7 @@ public class iGeoCode
 
     public int AZAGC_CLOSE(Int32 hAccuhnd)
     {
-        int result;
-        result = iGeoCd.agc_close(hAccuhnd);
-
-        return result;
+        return iGeoCd.agc_close(hAccuhnd);
     }
 
     public int AZAGC_OPEN(String pszPath)
@@ -180,10 +177,8 @@ public class iGeoCode
     public int AZAGC_INQUIRY(Int32 hAccuhnd, String zipcode)
     {
 
-        int result;
-
         pInquiry.zip_code = zipcode;
-        result = iGeoCd.agc_inquiry(hAccuhnd, ref pInquiry);
+        iGeoCd.agc_inquiry(hAccuhnd, ref pInquiry);
 
         return pInquiry.record_count;
     }
@@ -191,20 +186,17 @@ public class iGeoCode
     public int AZAGC_MIDPOINT(Int32 hAccuhnd, String zipcode)
     {
 
-        int result;
-
         pInquiry.zip_code = zipcode;
-        result = iGeoCd.agc_midpoint(hAccuhnd, ref pInquiry);
+        iGeoCd.agc_midpoint(hAccuhnd, ref pInquiry);
 
         return pInquiry.record_count;
     }
 
     public int AZAGC_RECORD(Int32 hAccuhnd, Int32 recnum, ref String outData)
     {
-        int result;
-        result = iGeoCd.agc_record(hAccuhnd, ref pInquiry.record, recnum);
+        int result = iGeoCd.agc_record(hAccuhnd, ref pInquiry.record, recnum);
 
-        string newStr_OutData = string.Format("{0},{1,-10:D10},{2,-10:D10},{3,-10:D10},{4,-10:D10},{5},{6},{7},{8},{9},{10},{11},{12},{13}"
+        outData = string.Format("{0},{1,-10:D10},{2,-10:D10},{3,-10:D10},{4,-10:D10},{5},{6},{7},{8},{9},{10},{11},{12},{13}"
         , pInquiry.record.zip_code1
         , pInquiry.record.latitude_from
         , pInquiry.record.latitude_to
@@ -220,7 +212,6 @@ public class iGeoCode
         , pInquiry.record.block_number
         , pInquiry.record.side_flag
         );
-        outData = newStr_OutData;
 
         return result;
     }
@@ -248,7 +239,7 @@ public class iGeoCode
         int result = iGeoCd.agc_scroll_first(hAccuhnd, ref pInquiry.record, start_pos);
 
 
-        string newStr_OutData = string.Format("{0},{1,-10:D10},{2,-10:D10},{3,-10:D10},{4,-10:D10},{5},{6},{7},{8},{9},{10},{11},{12},{13}"
+        outData = string.Format("{0},{1,-10:D10},{2,-10:D10},{3,-10:D10},{4,-10:D10},{5},{6},{7},{8},{9},{10},{11},{12},{13}"
         , pInquiry.record.zip_code1
         , pInquiry.record.latitude_from
         , pInquiry.record.latitude_to
@@ -264,8 +255,6 @@ public class iGeoCode
         , pInquiry.record.block_number
         , pInquiry.record.side_flag
         );
-
-        outData = newStr_OutData;
 
         return result;
 
@@ -275,7 +264,7 @@ public class iGeoCode
     {
         int result = iGeoCd.agc_scroll_next(hAccuhnd, ref pInquiry.record);
 
-        string newStr_OutData = string.Format("{0},{1,-10:D10},{2,-10:D10},{3,-10:D10},{4,-10:D10},{5},{6},{7},{8},{9},{10},{11},{12},{13}"
+        outData = string.Format("{0},{1,-10:D10},{2,-10:D10},{3,-10:D10},{4,-10:D10},{5},{6},{7},{8},{9},{10},{11},{12},{13}"
         , pInquiry.record.zip_code1
         , pInquiry.record.latitude_from
         , pInquiry.record.latitude_to
@@ -291,8 +280,6 @@ public class iGeoCode
         , pInquiry.record.block_number
         , pInquiry.record.side_flag
         );
-
-        outData = newStr_OutData;
 
         return result;
     }
@@ -351,7 +338,6 @@ public class iGeoCode
     public Boolean DataLookUp(String inData, ref String outputData)
     {
         byte[] outRec = new byte[32];
-        byte[] cr_lf = new byte[] { 13, 10 }; //cr+lf
 
         try
         {
@@ -406,7 +392,6 @@ public class iGeoCode
             }
 
 
-            byte[] p4Bytes = new byte[4];
             byte[] lp4 = new byte[1];
             byte[] hp4 = new byte[1];
             UInt16 oldZLoc = 0;
@@ -477,7 +462,6 @@ public class iGeoCode
     {
 
         byte[] outRec = new byte[32];
-        byte[] cr_lf = new byte[] { 13, 10 }; //cr+lf
 
         try
         {
@@ -528,7 +512,6 @@ public class iGeoCode
                 }
             }
 
-            byte[] p4Bytes = new byte[4];
             byte[] lp4 = new byte[1];
             byte[] hp4 = new byte[1];
             UInt16 oldZLoc = 0;
