@@ -319,7 +319,6 @@ public class iGeoCode
         iAZGeoFs[1] = new FileStream(filePathIdx, FileMode.Open, FileAccess.Read, FileShare.Read);
         iAZGeoFr[1] = new BinaryReader(iAZGeoFs[1]);
 
-        zpindex = new byte[iAZGeoFs[1].Length];
         zpindex = iAZGeoFr[1].ReadBytes((int)iAZGeoFs[1].Length);
         iAZGeoFr[1].Close();
         iAZGeoFs[1].Close();
@@ -606,8 +605,6 @@ public class iGeoCode
         this.HowManyPlus4 = 0;
         this.largeData = 0;
 
-        iAZGeoFs[0].Seek(0, SeekOrigin.Begin);
-
         iAZGeoFs[0].Seek(pos, SeekOrigin.Begin);
 
         iAZGeoFr[0].Read(buffer, 0, 4);
@@ -620,13 +617,10 @@ public class iGeoCode
         this.HowManyHighPlus4 = BitConverter.ToInt16(buffer, 2);
 
         // inRec has to be byte, char will make it unicode
-        this.inRec = new byte[this.HowManyKeys * 31];
         this.inRec = iAZGeoFr[0].ReadBytes(this.HowManyKeys * 31);
 
-        this.LowPlus4 = new byte[this.HowManyLowPlus4 * 3];
         this.LowPlus4 = iAZGeoFr[0].ReadBytes(this.HowManyLowPlus4 * 3);
 
-        this.HighPlus4 = new byte[this.HowManyHighPlus4 * this.largeData];
         this.HighPlus4 = iAZGeoFr[0].ReadBytes(this.HowManyHighPlus4 * this.largeData);
 
         return true;
