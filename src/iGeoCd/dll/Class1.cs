@@ -291,8 +291,8 @@ public class iGeoCode
         // new geocode library stuff
 
 
-        var assemblyFile = new FileInfo(filePath);
-        string basePath = assemblyFile.Directory.FullName;
+        var dataFile = new FileInfo(filePath);
+        string basePath = dataFile.Directory.FullName;
         basePath = basePath + Path.DirectorySeparatorChar + "Canada";
 
         icanadaGeoCode = new iCanadaGeoCode(basePath);
